@@ -7,13 +7,13 @@ namespace BindingLectern {
     /// </summary>
     public sealed class OutputDeck {
         readonly int count;
-        readonly System.Random rng;
+        readonly Random rng;
         readonly List<int> bag = new List<int>();
 
         public OutputDeck(int count, int seed) {
             if (count < 1) throw new ArgumentOutOfRangeException("count");
             this.count = count;
-            rng = new System.Random(seed);
+            rng = new Random(seed);
         }
 
         public int Next(ReincarnationRules bias = null) {

@@ -160,7 +160,7 @@ namespace BindingLectern {
             if (!NetworkServer.active || Output < 0 || Time.fixedTime < nextTrade || GetInteractability(actor) != Interactability.Available) return;
             // Rechecks range on the server against the collider with one unit of slack, since
             // client interaction can arrive from slightly beyond it.
-            if (!interactionCollider || ((Vector3)actor.transform.position - interactionCollider.ClosestPoint(actor.transform.position)).sqrMagnitude > Mathf.Pow(actor.maxInteractionDistance + 1f, 2f)) return;
+            if (!interactionCollider || (actor.transform.position - interactionCollider.ClosestPoint(actor.transform.position)).sqrMagnitude > Mathf.Pow(actor.maxInteractionDistance + 1f, 2f)) return;
             Inventory inv = InventoryOf(actor);
             ItemIndex[] inputs = Inputs();
             int[] counts = inputs.Select(inv.GetItemCountPermanent).ToArray();

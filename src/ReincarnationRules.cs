@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace BindingLectern {
     /// <summary>
@@ -46,11 +47,11 @@ namespace BindingLectern {
         const string Key = "com.valnetix.bindinglectern.reincarnationSeen.v1";
         static ProperSave.SaveFile cached;
         static bool seen;
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void Install() { ProperSave.SaveFile.OnGatherSaveData += Gather; ProperSave.Loading.OnLoadingEnded += Loaded; }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void Uninstall() { ProperSave.SaveFile.OnGatherSaveData -= Gather; ProperSave.Loading.OnLoadingEnded -= Loaded; cached = null; }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool SeenWhileLoading() {
             if (!ProperSave.Loading.IsLoading) return false;
             return Read(ProperSave.Loading.CurrentSave);
